@@ -12,6 +12,7 @@ namespace MC_Data_Downloader {
     private static String dir_prefix = "FC_Data/";
 
     static void Main(string[] args) {
+      if (args.Length > 0) data_url = args[0];
       DirectoryInfo dir = Directory.GetParent(dir_prefix);
       if (dir != null && dir.Exists) dir.Delete(true);
 
