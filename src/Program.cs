@@ -22,9 +22,9 @@ namespace MC_Data_Downloader {
       while ((line = sr.ReadLine()) != null) {
         string[] buf = System.Text.RegularExpressions.Regex.Split(line, ";;");
         if (buf.Length == 6) {
-          if (!buf[5].Equals("REMOVE"))
+          if (!buf[5].Equals("REMOVE") && InDataDir(buf[1]))
             DownloadFile(data_url+buf[0], dir_prefix+buf[1]);
-        } else if (buf.Length > 2 && !buf[2].Equals("REMOVE"))
+        } else if (buf.Length > 2 && !buf[2].Equals("REMOVE") && InDataDir(buf[0]))
           DownloadFile(data_url+buf[0], dir_prefix+buf[0]);
       }
       sr.Close();
@@ -33,17 +33,23 @@ namespace MC_Data_Downloader {
       Console.ReadKey();
     }
 
+    private static bool InDataDir(String file) {
+      return Path.GetFullPath(dir_prefix+file).StartsWith(Path.GetFullPath(dir_prefix), StringComparison.Ordinal);
+    }
+
     private static void DownloadFile(string url, string file) {
       DirectoryInfo dir = Directory.GetParent(file);
       if (dir != null && !dir.Exists) dir.Create();
 
       using (WebClient client = new WebClient()) {
         bool finished = false;
+        Exception error = null;
         client.DownloadProgressChanged += new DownloadProgressChangedEventHandler((sender, e) => {Console.Write("Postęp pobierania: {0}%\r", e.ProgressPercentage);});
-        client.DownloadFileCompleted += new AsyncCompletedEventHandler((sender, e) => {finished = true;});
+        client.DownloadFileCompleted += new AsyncCompletedEventHandler((sender, e) => {error = e.Error; finished = true;});
         Console.WriteLine("Pobieranie "+file);
         client.DownloadFileAsync(new Uri(url), file);
         while (!finished) Thread.Sleep(100);
+        if (error != null) throw error;
       }
     }
   }

@@ -22,5 +22,7 @@ check "exit code is 0" [ $code -eq 0 ]
 check "three-field file arrived" cmp -s FC_Data/readme.txt "$root/stubs/launcher/readme.txt"
 check "six-field file arrived under field 1" cmp -s FC_Data/config/pack.txt "$root/stubs/launcher/data/pack.txt"
 check "nothing else is left" [ "$(find . -type f | sort)" = "$(printf './FC_Data/config/pack.txt\n./FC_Data/readme.txt')" ]
+script -qec "'$root/bin/Debug/net10.0/MC_Data_Downloader' http://127.0.0.1:$port/launcher/data/" /dev/null </dev/null >/dev/null 2>&1
+check "a failed download stops the program with an error" [ $? -ne 0 ]
 echo "$pass passed, $fail failed"
 [ $fail -eq 0 ]
