@@ -20,7 +20,7 @@ namespace MC_Data_Downloader {
       StreamReader sr = new StreamReader(info_lst);
       String line;
       while ((line = sr.ReadLine()) != null) {
-        string[] buf = System.Text.RegularExpressions.Regex.Split(line, ";;");
+        string[] buf = Regex.Split(line, ";;");
         if (buf.Length == 6) {
           if (!buf[5].Equals("REMOVE") && InDataDir(buf[1]))
             DownloadFile(data_url+buf[0], dir_prefix+buf[1]);
