@@ -10,7 +10,8 @@ tmp=$(mktemp -d)
 trap 'kill $server; rm -rf "$tmp"' EXIT
 for i in $(seq 50); do (: >/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 mkdir "$tmp/FC_Data" && touch "$tmp/FC_Data/stale" && cd "$tmp" || exit 1
-script -qec "'$root/bin/Debug/net10.0/MC_Data_Downloader' http://127.0.0.1:$port/launcher/" /dev/null </dev/null
+run() { script -qec "'$root/bin/Debug/net10.0/MC_Data_Downloader' http://127.0.0.1:$port/launcher/$1" /dev/null </dev/null; }
+run
 code=$?
 pass=0 fail=0
 check() {
@@ -22,7 +23,7 @@ check "exit code is 0" [ $code -eq 0 ]
 check "three-field file arrived" cmp -s FC_Data/readme.txt "$root/stubs/launcher/readme.txt"
 check "six-field file arrived under field 1" cmp -s FC_Data/config/pack.txt "$root/stubs/launcher/data/pack.txt"
 check "nothing else is left" [ "$(find . -type f | sort)" = "$(printf './FC_Data/config/pack.txt\n./FC_Data/readme.txt')" ]
-script -qec "'$root/bin/Debug/net10.0/MC_Data_Downloader' http://127.0.0.1:$port/launcher/data/" /dev/null </dev/null >/dev/null 2>&1
+run data/ >/dev/null 2>&1
 check "a failed download stops the program with an error" [ $? -ne 0 ]
 echo "$pass passed, $fail failed"
 [ $fail -eq 0 ]
